@@ -16,8 +16,8 @@ public class ModifyInstalledAppScreen : Panel, IWizardScreen
     /// </summary>
     private WizardController? _controller;
     /// <summary>
-    /// This holds only the first selected project; OnEntering reads SelectedProjects[0], so this
-    /// screen handles one project at a time.
+    /// The recorded project this screen was made for, handed in by WizardController; each
+    /// recorded project gets its own screen.
     /// </summary>
     private ProjectSelection? _project;
     private RadioButton? _updateReinstallRadio;
@@ -37,8 +37,9 @@ public class ModifyInstalledAppScreen : Panel, IWizardScreen
     private static readonly Color DangerRed = Color.FromArgb(220, 53, 69);
     private static readonly Color WarningOrange = Color.FromArgb(255, 193, 7);
 
-    public ModifyInstalledAppScreen()
+    public ModifyInstalledAppScreen(ProjectSelection project)
     {
+        _project = project;
         Dock = DockStyle.Fill;
         BackColor = BackgroundGray;
         InitializeUI();
@@ -244,8 +245,8 @@ public class ModifyInstalledAppScreen : Panel, IWizardScreen
         };
 
         // Both radios share contentCard as an ancestor but sit in different parent panels.
-        // WinForms groups radio buttons by their direct parent, so checking one does not uncheck
-        // the other automatically.
+        // WinForms groups radio buttons by their direct parent, so the CheckedChanged handlers
+        // below uncheck the other one.
         _uninstallRadio = new RadioButton
         {
             Location = new Point(15, 28),
@@ -333,12 +334,19 @@ public class ModifyInstalledAppScreen : Panel, IWizardScreen
         // Wire up radio button changes to show/hide delete config option
         if (_updateReinstallRadio != null)
         {
-            // Only the update radio's CheckedChanged is handled. It fires on both checking and
-            // unchecking, so picking Uninstall hides the delete-config panel too.
+            // It fires on both checking and unchecking, so picking Uninstall, which unchecks this
+            // radio, hides the delete-config panel too.
             _updateReinstallRadio.CheckedChanged += (s, e) =>
             {
                 if (_deleteConfigPanel != null && _updateReinstallRadio != null)
                     _deleteConfigPanel.Visible = _updateReinstallRadio.Checked;
+                if (_updateReinstallRadio?.Checked == true && _uninstallRadio != null)
+                    _uninstallRadio.Checked = false;
+            };
+            _uninstallRadio.CheckedChanged += (s, e) =>
+            {
+                if (_uninstallRadio?.Checked == true && _updateReinstallRadio != null)
+                    _updateReinstallRadio.Checked = false;
             };
         }
 
@@ -379,8 +387,6 @@ public class ModifyInstalledAppScreen : Panel, IWizardScreen
         // selection the labels stay as they were.
         if (_controller != null && _controller.WizardData.SelectedProjects.Count > 0)
         {
-            _project = _controller.WizardData.SelectedProjects[0];
-
             // Update the title with project name
             Label? titleLabel = Controls[0].Controls["titleLabel"] as Label;
             if (titleLabel != null && _project != null)

@@ -112,7 +112,7 @@ namespace ObnoZa
                 {
                     // An already-installed project gets the modify screen instead of its install
                     // screen, whatever its ProjectId.
-                    screensToInsert.Add(new ModifyInstalledAppScreen());
+                    screensToInsert.Add(new ModifyInstalledAppScreen(project));
                     continue;
                 }
 
