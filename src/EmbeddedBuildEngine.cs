@@ -72,9 +72,10 @@ namespace ObnoZa
         public async Task<BuildResult> BuildFromSource(AppManifest app, BuildOptions options, string outputPath)
         {
             var projectDirectory = Path.Combine(ResourceExtractor.GetBasePath(), app.SourcePath);
-            if (!File.Exists(Path.Combine(projectDirectory, app.ProjectFile)))
+            var projectFile = Path.Combine(projectDirectory, app.ProjectFile);
+            if (!File.Exists(projectFile))
             {
-                return Failed($"Project file not found: {Path.Combine(projectDirectory, app.ProjectFile)}");
+                return Failed($"Project file not found: {projectFile}");
             }
 
             var selfContained = options.Type != BuildType.FrameworkDependent;
