@@ -346,22 +346,27 @@ public class InstallationService
         {
             // Remove desktop shortcut
             var desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-            // Only the .lnk names are removed; a .url written by the fallback stays behind, and
-            // the empty vendor Start menu folder is kept.
-            var desktopShortcut = Path.Combine(desktopPath, $"{appName}.lnk");
+            // The install names shortcuts after its manifest name, which has no spaces; both the
+            // .lnk and the .url written by the fallback are removed, and the empty vendor Start
+            // menu folder is kept.
+            var desktopShortcut = Path.Combine(desktopPath, $"{appName.Replace(" ", "")}.lnk");
             if (File.Exists(desktopShortcut))
             {
                 File.Delete(desktopShortcut);
             }
+            var desktopShortcutUrl = Path.ChangeExtension(desktopShortcut, ".url");
+            if (File.Exists(desktopShortcutUrl)) File.Delete(desktopShortcutUrl);
 
             // Remove start menu shortcut
             var startMenuPath = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
             var appFolder = Path.Combine(startMenuPath, "Melronor Labs");
-            var startMenuShortcut = Path.Combine(appFolder, $"{appName}.lnk");
+            var startMenuShortcut = Path.Combine(appFolder, $"{appName.Replace(" ", "")}.lnk");
             if (File.Exists(startMenuShortcut))
             {
                 File.Delete(startMenuShortcut);
             }
+            var startMenuShortcutUrl = Path.ChangeExtension(startMenuShortcut, ".url");
+            if (File.Exists(startMenuShortcutUrl)) File.Delete(startMenuShortcutUrl);
         }
         catch
         {

@@ -98,23 +98,29 @@ public class InstallTests
     }
 
     [Fact]
-    public void UninstallRemovesTheFolderAndTheRecord()
+    public void UninstallRemovesTheFolderTheShortcutsAndTheRecord()
     {
-        var dashboard = Wizard.NewFolder("whodash");
-        File.WriteAllText(Path.Combine(dashboard, "index.php"), "installed");
-        Wizard.Record("whodash-dashboard", "WhoDASH Web Dashboard", dashboard);
+        var folder = Wizard.NewFolder("WhoDAT Uploader");
+        File.WriteAllText(Path.Combine(folder, "WhoDATUploader.exe"), "installed");
+        Wizard.Record("whodat-uploader", "WhoDAT Uploader", folder);
+        // Where the .url fallback writes them; Mono's Start menu folder is the working folder.
+        var shortcuts = new[] { Path.Combine(Wizard.Root, "Desktop", "WhoDATUploader.url"), Path.Combine(Wizard.Root, "Melronor Labs", "WhoDATUploader.url") };
+        Directory.CreateDirectory(Path.Combine(Wizard.Root, "Melronor Labs"));
+        foreach (var shortcut in shortcuts)
+            File.WriteAllText(shortcut, "[InternetShortcut]");
 
         using (var wizard = new Wizard())
         {
             wizard.Continue();
-            wizard.Select("whodash-dashboard");
+            wizard.Select("whodat-uploader");
             Wizard.All<RadioButton>(wizard.Screen<ModifyInstalledAppScreen>())[1].Checked = true;
             wizard.Continue();
             var log = wizard.Install();
 
             Assert.Contains("ALL INSTALLATIONS COMPLETED SUCCESSFULLY!", log);
-            Assert.False(Directory.Exists(dashboard));
-            Assert.Null(ConfigManager.GetInstallationInfo("whodash-dashboard"));
+            Assert.False(Directory.Exists(folder));
+            Assert.All(shortcuts, shortcut => Assert.False(File.Exists(shortcut), shortcut));
+            Assert.Null(ConfigManager.GetInstallationInfo("whodat-uploader"));
         }
 
         using var next = new Wizard();
