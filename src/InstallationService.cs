@@ -349,7 +349,8 @@ public class InstallationService
             // The install names shortcuts after its manifest name, which has no spaces; both the
             // .lnk and the .url written by the fallback are removed, and the empty vendor Start
             // menu folder is kept.
-            var desktopShortcut = Path.Combine(desktopPath, $"{appName.Replace(" ", "")}.lnk");
+            var shortcutName = appName.Replace(" ", "");
+            var desktopShortcut = Path.Combine(desktopPath, $"{shortcutName}.lnk");
             if (File.Exists(desktopShortcut))
             {
                 File.Delete(desktopShortcut);
@@ -360,7 +361,7 @@ public class InstallationService
             // Remove start menu shortcut
             var startMenuPath = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
             var appFolder = Path.Combine(startMenuPath, "Melronor Labs");
-            var startMenuShortcut = Path.Combine(appFolder, $"{appName.Replace(" ", "")}.lnk");
+            var startMenuShortcut = Path.Combine(appFolder, $"{shortcutName}.lnk");
             if (File.Exists(startMenuShortcut))
             {
                 File.Delete(startMenuShortcut);
