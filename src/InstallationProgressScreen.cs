@@ -595,8 +595,10 @@ namespace ObnoZa
             LogMessage($"✅ Dashboard source files found", SuccessGreen);
             LogMessage($"Deploying files to: {config.InstallPath}", Color.Cyan);
 
-            // Clean deploy path
-            if (Directory.Exists(config.InstallPath))
+            // Clean deploy path, unless an update keeps the configuration: the dashboard's config
+            // file lives in this folder, so the fresh files are copied over the old ones instead.
+            var keepConfig = config.AdditionalSettings.TryGetValue("DeleteConfig", out var deleteConfig) && deleteConfig is false;
+            if (Directory.Exists(config.InstallPath) && !keepConfig)
             {
                 LogMessage("Target directory exists, removing old files...", Color.Yellow);
                 Directory.Delete(config.InstallPath, true);
@@ -637,7 +639,7 @@ namespace ObnoZa
                 var destFile = Path.Combine(destDir, Path.GetFileName(file));
                 // Passing true to overwrite replaces files of the same name. After the caller's
                 // clean delete, such a clash can only come from a file copied earlier in this same
-                // run.
+                // run; a dashboard update that keeps its configuration replaces the old files.
                 File.Copy(file, destFile, true);
                 LogMessage($"  Copied: {Path.GetFileName(file)}", Color.DarkGray);
             }
@@ -711,8 +713,10 @@ namespace ObnoZa
             }
 
             // A failed uninstall here is only a warning and does not stop the reinstall. The
-            // install step then clears or overwrites the target itself.
-            var uninstallSuccess = await _installService.UninstallApplication(appManifest, deleteConfig);
+            // install step then clears or overwrites the target itself. The dashboard keeps its
+            // config file in its deploy folder, so keeping the configuration keeps that folder.
+            var keepFolder = !deleteConfig && project.ProjectId == "whodash-dashboard";
+            var uninstallSuccess = keepFolder || await _installService.UninstallApplication(appManifest, deleteConfig);
 
             if (!uninstallSuccess)
             {
@@ -720,7 +724,7 @@ namespace ObnoZa
             }
             else
             {
-                LogMessage("✅ Old installation removed", SuccessGreen);
+                LogMessage(keepFolder ? "✅ Old installation kept for its configuration" : "✅ Old installation removed", SuccessGreen);
             }
 
             LogMessage("", Color.White);
@@ -766,14 +770,10 @@ namespace ObnoZa
 
         public void OnEntering()
         {
-            // StartInstallation runs on a thread-pool thread here, not on the UI thread. The
-            // LogMessage calls marshal themselves back through Invoke, but the direct writes to
-            // _currentTaskLabel, _progressBar and UpdateNavigationState inside StartInstallation
-            // do not, so this hop decides which thread touches those controls.
-            Task.Run(async () =>
-            {
-                await StartInstallation();
-            });
+            // StartInstallation starts on the UI thread and each await comes back to it, so the
+            // direct writes to _currentTaskLabel, _progressBar and UpdateNavigationState inside it
+            // touch the controls from their own thread; the long work runs in the awaited tasks.
+            _ = StartInstallation();
         }
 
         public void OnLeaving()

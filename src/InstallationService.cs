@@ -161,35 +161,38 @@ public class InstallationService
 
     private void CreateShortcut(string shortcutPath, string targetPath, string? description)
     {
+        dynamic? shell = null;
+        dynamic? shortcut = null;
         try
         {
             // Use Windows Script Host via COM
             var shellType = Type.GetTypeFromProgID("WScript.Shell");
             if (shellType == null) return;
 
-            dynamic? shell = Activator.CreateInstance(shellType);
+            shell = Activator.CreateInstance(shellType);
             if (shell == null) return;
 
             // Any COM failure here, including a missing WScript.Shell method, drops to the catch
             // below and writes a .url file instead; a null type, instance or shortcut returns with
             // no shortcut at all.
-            dynamic shortcut = shell.CreateShortcut(shortcutPath);
+            shortcut = shell.CreateShortcut(shortcutPath);
             if (shortcut == null) return;
 
             shortcut.TargetPath = targetPath;
             shortcut.WorkingDirectory = Path.GetDirectoryName(targetPath) ?? "";
             shortcut.Description = description;
             shortcut.Save();
-
-            // Reached only when Save succeeds; on an exception the COM objects are not released
-            // here.
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(shortcut);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(shell);
         }
         catch
         {
             // Fallback: create an internet shortcut file
             CreateUrlShortcut(shortcutPath.Replace(".lnk", ".url"), targetPath);
+        }
+        finally
+        {
+            // The COM objects are released whether Save succeeds or throws.
+            if (shortcut != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(shortcut);
+            if (shell != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(shell);
         }
     }
 

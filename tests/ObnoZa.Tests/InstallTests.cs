@@ -22,8 +22,11 @@ public class InstallTests
             wizard.Continue();
             wizard.TypePath<WhoDASHConfigScreen>(dashboard);
             wizard.Continue();
+            var offUiThread = false;
+            wizard.Controller.NavigationChanged += (s, e) => offUiThread |= wizard.Form.InvokeRequired;
             var log = wizard.Install();
 
+            Assert.False(offUiThread, "the run touched the wizard's controls from another thread");
             Assert.Contains("Copied: WhoDAT.toc", log);
             Assert.Contains("configure the database connection", log);
             Assert.Contains("ALL INSTALLATIONS COMPLETED SUCCESSFULLY!", log);
@@ -149,6 +152,15 @@ public class InstallTests
         Assert.True(File.Exists(Path.Combine(dashboard, "index.php")));
         Assert.False(File.Exists(settings));
         Assert.Equal(dashboard, ConfigManager.GetInstallationInfo("whodash-dashboard")?.InstallPath);
+
+        File.WriteAllText(Path.Combine(dashboard, "config.php"), "<?php $database = 'mine';");
+        using var keep = new Wizard();
+        keep.Continue();
+        keep.Select("whodash-dashboard");
+        keep.Continue();
+        Assert.Contains("ALL INSTALLATIONS COMPLETED SUCCESSFULLY!", keep.Install());
+        Assert.Equal("<?php $database = 'mine';", File.ReadAllText(Path.Combine(dashboard, "config.php")));
+        Assert.True(File.Exists(Path.Combine(dashboard, "index.php")));
     }
 
     [Fact]
