@@ -16,7 +16,7 @@ namespace ObnoZa
         /// Stays null until Initialize runs, so every use checks it for null first. TextChanged can
         /// fire before the controller is attached.
         /// </summary>
-        private WizardController _controller = null!;
+        private WizardController? _controller;
         private ProjectSelection? _project;
         private TextBox? _pathTextBox;
         private Label? _statusLabel;

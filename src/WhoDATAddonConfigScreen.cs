@@ -14,7 +14,7 @@ namespace ObnoZa
         /// <summary>
         /// Stays null until Initialize runs, so every use checks it for null first.
         /// </summary>
-        private WizardController _controller = null!;
+        private WizardController? _controller;
         private ProjectSelection? _project;
         private TextBox? _pathTextBox;
         private Label? _statusLabel;
