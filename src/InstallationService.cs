@@ -289,7 +289,7 @@ public class InstallationService
             try
             {
                 var configDir = Path.Combine(
-                    System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
+                    Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                     "ObnoZa");
 
                 // Remove any config files related to this app

@@ -1,6 +1,4 @@
 using System.Drawing;
-using System.Net.Http;
-using System.Text.Json;
 using System.Windows.Forms;
 
 namespace ObnoZa;

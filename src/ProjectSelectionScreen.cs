@@ -260,10 +260,10 @@ public class ProjectSelectionScreen : Panel, IWizardScreen
         if (_controller == null) return;
 
         // Build a new selection list based on current checkbox state
-        var selectedProjectIds = _projectCheckBoxes.Where(p => p.CheckBox.Checked).ToList();
+        var selectedCheckBoxes = _projectCheckBoxes.Where(p => p.CheckBox.Checked).ToList();
 
         _controller.WizardData.SelectedProjects.Clear();
-        foreach (var cb in selectedProjectIds)
+        foreach (var cb in selectedCheckBoxes)
         {
             // The install state is read again at leave time, not taken from the card, so an
             // install made meanwhile is reflected here.

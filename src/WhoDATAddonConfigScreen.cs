@@ -354,8 +354,7 @@ namespace ObnoZa
                     else if (_project?.IsAlreadyInstalled == true && !string.IsNullOrEmpty(_project.CurrentInstallPath))
                     {
                         // Use the parent folder of the current install path
-                        string addonsFolder = Path.GetDirectoryName(_project.CurrentInstallPath) ?? "";
-                        _pathTextBox.Text = addonsFolder;
+                        _pathTextBox.Text = Path.GetDirectoryName(_project.CurrentInstallPath) ?? "";
                     }
                 }
             }
